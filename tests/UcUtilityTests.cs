@@ -14,6 +14,7 @@ namespace Csdn.Tests
         /// </summary>
         [Theory]
         [InlineData("uid=1&username=admin")]
+        [InlineData("用户名=张三")]
         public void ConfiguredKeyRoundTrips(string text)
         {
             string encoded = UcUtility.AuthCodeEncode(text, UcConfig.UcKey, 3600);

@@ -97,7 +97,7 @@ namespace Csdn
             string keyc = ckey_length > 0 ? (operation == AuthCodeMethod.Decode ? str.Substring(0, ckey_length) : cnow.Substring(cnow.Length - ckey_length)) : string.Empty;
             string cryptkey = keya + MD5(keya + keyc);
             int key_length = cryptkey.Length;
-            str = operation == AuthCodeMethod.Decode ? Base64Decode(str.Substring(ckey_length)) : (expiry > 0 ? expiry + Time() : 0L).ToString(ECo8dAxFuP8Y8VDWW5.h.Ygi2Fh0hm(2302)) + MD5(str + keyb).Substring(0, 16) + str;
+            str = operation == AuthCodeMethod.Decode ? Base64Decode(str.Substring(ckey_length)) : Encoding.GetEncoding("ISO-8859-1").GetString(Encoding.UTF8.GetBytes((expiry > 0 ? expiry + Time() : 0L).ToString(ECo8dAxFuP8Y8VDWW5.h.Ygi2Fh0hm(2302)) + MD5(str + keyb).Substring(0, 16) + str));
             int string_length = str.Length;
             string returnstr = string.Empty;
             int[] rndkey = new int[256];
