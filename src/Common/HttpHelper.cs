@@ -231,7 +231,8 @@ namespace Common
 
                 Stream responseStream = httpWebResponse.GetResponseStream();
 
-                byte[] data = HttpHelper.ReadFully(responseStream);
+                //响应已保存到文件时，响应流已读完，从文件读回数据
+                byte[] data = this.PostData.Length > 0 ? File.ReadAllBytes(this.PostData) : HttpHelper.ReadFully(responseStream);
 
                 responseStream.Close();
 

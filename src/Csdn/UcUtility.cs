@@ -198,7 +198,7 @@ namespace Csdn
                     byte[] bytes = System.Text.Encoding.UTF8.GetBytes(sub);
                     foreach (var b in bytes)
                     {
-                        result += @"%" + b.ToString(@"x");
+                        result += @"%" + b.ToString(@"x2");
                     }
                 }
             }
