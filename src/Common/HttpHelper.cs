@@ -7,7 +7,6 @@ using System.IO.Compression;
 using System.Reflection;
 using System.Collections.Specialized;
 using System.Text;
-using System.Runtime.CompilerServices;
 
 namespace Common
 {
@@ -34,7 +33,6 @@ namespace Common
         /// <summary>
         /// 工具构造函数，实例化各属性
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public HttpHelper()
         {
             this.Cookies = new List<Cookie>();
@@ -50,7 +48,6 @@ namespace Common
             this.Accept = ECo8dAxFuP8Y8VDWW5.h.Ygi2Fh0hm(2042);
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static void SetHeaderValue(WebHeaderCollection header, string name, string value)
         {
             PropertyInfo property = typeof(WebHeaderCollection).GetProperty(ECo8dAxFuP8Y8VDWW5.h.Ygi2Fh0hm(2208), BindingFlags.Instance | BindingFlags.NonPublic);
@@ -64,7 +61,6 @@ namespace Common
         /// <summary>
         /// Http(s)请求
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool Do()
         {
             HttpWebRequest httpWebRequest = null;
@@ -185,7 +181,6 @@ namespace Common
         /// <summary>
         /// 获取文件流
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public byte[] GetStream()
         {
             HttpWebRequest httpWebRequest = null;
@@ -260,7 +255,6 @@ namespace Common
             return result;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] ReadFully(Stream stream)
         {
             byte[] array = new byte[128];
@@ -285,7 +279,6 @@ namespace Common
         /// <param name="response">WebResponse</param>
         /// <param name="savePath">图片保存路径</param>
         /// <returns>布尔值</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool SaveBinaryFile(WebResponse response, string savePath)
         {
             bool result = false;
@@ -343,12 +336,10 @@ namespace Common
         /// </summary>
         public List<Cookie> Cookies
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.cookies;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.cookies = value;
@@ -360,7 +351,6 @@ namespace Common
         /// </summary>
         private CookieContainer CookieContainer
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 string host = new Uri(this.Url).Host;
@@ -386,12 +376,10 @@ namespace Common
         /// </summary>
         public HttpStatusCode StatusCode
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.statusCode;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             private set
             {
                 this.statusCode = value;
@@ -403,12 +391,10 @@ namespace Common
         /// </summary>
         public WebHeaderCollection Headers
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.headers;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             private set
             {
                 this.headers = value;
@@ -420,12 +406,10 @@ namespace Common
         /// </summary>
         public bool AllowAutoRedirect
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.allowAutoRedirect;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.allowAutoRedirect = value;
@@ -437,12 +421,10 @@ namespace Common
         /// </summary>
         public string Url
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.url;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.url = value;
@@ -454,12 +436,10 @@ namespace Common
         /// </summary>
         public string Referer
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.referer;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.referer = value;
@@ -471,12 +451,10 @@ namespace Common
         /// </summary>
         public string Accept
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.accept;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.accept = value;
@@ -488,12 +466,10 @@ namespace Common
         /// </summary>
         public string AcceptEncoding
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.acceptEncoding;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.acceptEncoding = value;
@@ -505,12 +481,10 @@ namespace Common
         /// </summary>
         public string AcceptLanguage
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.acceptLanguage;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.acceptLanguage = value;
@@ -522,12 +496,10 @@ namespace Common
         /// </summary>
         public string ContentType
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.contentType;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.contentType = value;
@@ -539,12 +511,10 @@ namespace Common
         /// </summary>
         public bool KeepAlive
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.keepAlive;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.keepAlive = value;
@@ -556,12 +526,10 @@ namespace Common
         /// </summary>
         public string UserAgent
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.userAgent;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.userAgent = value;
@@ -573,12 +541,10 @@ namespace Common
         /// </summary>
         public string PostData
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.postData;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.postData = value;
@@ -590,12 +556,10 @@ namespace Common
         /// </summary>
         public Method Method
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.method;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.method = value;
@@ -608,12 +572,10 @@ namespace Common
         /// </summary>
         public Encoding Encoding
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.encoding;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.encoding = value;
@@ -625,12 +587,10 @@ namespace Common
         /// </summary>
         public string ErrMsg
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.errMsg;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.errMsg = value;
@@ -642,12 +602,10 @@ namespace Common
         /// </summary>
         public string Html
         {
-            [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
                 return this.html;
             }
-            [MethodImpl(MethodImplOptions.NoInlining)]
             set
             {
                 this.html = value;
