@@ -227,11 +227,9 @@ namespace Common
                 Stream responseStream = httpWebResponse.GetResponseStream();
 
                 //响应已保存到文件时，响应流已读完，从文件读回数据
-                byte[] data = this.PostData.Length > 0 ? File.ReadAllBytes(this.PostData) : HttpHelper.ReadFully(responseStream);
+                result = this.PostData.Length > 0 ? File.ReadAllBytes(this.PostData) : HttpHelper.ReadFully(responseStream);
 
                 responseStream.Close();
-
-                result = data;
             }
             catch (Exception ex)
             {
