@@ -255,18 +255,18 @@ namespace Common
 
         public static byte[] ReadFully(Stream stream)
         {
-            byte[] array = new byte[128];
+            byte[] buffer = new byte[128];
 
             using (MemoryStream ms = new MemoryStream())
             {
                 while (true)
                 {
-                    int count = stream.Read(array, 0, array.Length);
+                    int count = stream.Read(buffer, 0, buffer.Length);
                     if (count <= 0)
                     {
                         return ms.ToArray();
                     }
-                    ms.Write(array, 0, count);
+                    ms.Write(buffer, 0, count);
                 }
             }
         }
@@ -282,8 +282,8 @@ namespace Common
             bool result = false;
             byte[] buffer = new byte[1024];
 
-            Stream stream1 = null;
-            Stream stream2 = null;
+            Stream fileStream = null;
+            Stream responseStream = null;
 
             try
             {
@@ -294,19 +294,19 @@ namespace Common
                 }
 
                 //指定文件存储
-                stream1 = File.Create(savePath);
+                fileStream = File.Create(savePath);
 
                 //获取响应流
-                stream2 = response.GetResponseStream();
+                responseStream = response.GetResponseStream();
 
                 //开始一组下载
                 int count;
                 do
                 {
-                    count = stream2.Read(buffer, 0, buffer.Length);
+                    count = responseStream.Read(buffer, 0, buffer.Length);
                     if (count > 0)
                     {
-                        stream1.Write(buffer, 0, count);
+                        fileStream.Write(buffer, 0, count);
                     }
                 } while (count > 0);
 
@@ -316,13 +316,13 @@ namespace Common
             finally
             {
                 //关闭流
-                if (stream1 != null)
+                if (fileStream != null)
                 {
-                    stream1.Close();
+                    fileStream.Close();
                 }
-                if (stream2 != null)
+                if (responseStream != null)
                 {
-                    stream2.Close();
+                    responseStream.Close();
                 }
             }
 
